@@ -110,27 +110,27 @@ namespace RebalancedFuel
 				}
 			}
 
-			CollectibleObject peatbrick = (CollectibleObject)api.World.GetBlock(new AssetLocation("game:peatbrick"));
+			CollectibleObject peatbrick = api.World.GetBlock(new AssetLocation("game:peatbrick"));
 			peatbrick.CombustibleProps.BurnDuration = 60.0f;
 			peatbrick.CombustibleProps.BurnTemperature = 450;
 
-			CollectibleObject charcoal = (CollectibleObject)api.World.GetItem(new AssetLocation("game:charcoal"));
+			CollectibleObject charcoal = api.World.GetItem(new AssetLocation("game:charcoal"));
 			charcoal.CombustibleProps.BurnDuration = 40.0f;
 			charcoal.CombustibleProps.BurnTemperature = 1300;
 
-			CollectibleObject coke = (CollectibleObject)api.World.GetItem(new AssetLocation("game:coke"));
+			CollectibleObject coke = api.World.GetItem(new AssetLocation("game:coke"));
 			coke.CombustibleProps.BurnDuration = 40.0f;
 			coke.CombustibleProps.BurnTemperature = 1340;
 
-			CollectibleObject ore_lignite = (CollectibleObject)api.World.GetItem(new AssetLocation("game:ore-lignite"));
+			CollectibleObject ore_lignite = api.World.GetItem(new AssetLocation("game:ore-lignite"));
 			ore_lignite.CombustibleProps.BurnDuration = 90.0f;
 			ore_lignite.CombustibleProps.BurnTemperature = 1100;
 
-			CollectibleObject ore_bituminouscoal = (CollectibleObject)api.World.GetItem(new AssetLocation("game:ore-bituminouscoal"));
+			CollectibleObject ore_bituminouscoal = api.World.GetItem(new AssetLocation("game:ore-bituminouscoal"));
 			ore_bituminouscoal.CombustibleProps.BurnDuration = 120.0f;
 			ore_bituminouscoal.CombustibleProps.BurnTemperature = 1200;
 
-			CollectibleObject ore_anthracite = (CollectibleObject)api.World.GetItem(new AssetLocation("game:ore-anthracite"));
+			CollectibleObject ore_anthracite = api.World.GetItem(new AssetLocation("game:ore-anthracite"));
 			ore_anthracite.CombustibleProps.BurnDuration = 240.0f;
 			ore_anthracite.CombustibleProps.BurnTemperature = 1200;
 
