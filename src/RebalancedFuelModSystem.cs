@@ -171,22 +171,22 @@ namespace RebalancedFuel
 			{
 				// Bands overwrite in order, so the lowest matching one wins: 150° cools at a
 				// quarter speed, 80° at a twentieth.
-				float method = 1.0f;
+				float coolingScale = 1.0f;
 
 				if (fromTemp < 500)
 				{
-					method = 0.5f;
+					coolingScale = 0.5f;
 				}
 				if (fromTemp < 200)
 				{
-					method = 0.25f;
+					coolingScale = 0.25f;
 				}
 				if (fromTemp < 100)
 				{
-					method = 0.05f;
+					coolingScale = 0.05f;
 				}
 
-				dt *= method;
+				dt *= coolingScale;
 
 				dt = -dt;
 			}
@@ -222,15 +222,15 @@ namespace RebalancedFuel
 		static bool Prefix(ref int __result, IWorldAccessor world, BlockPos pos)
 		{
 			// Get the ground storage at the specified position
-			var blockEntityFirepit = world.BlockAccessor.GetBlockEntity<BlockEntityGroundStorage>(pos);
+			var blockEntityGroundStorage = world.BlockAccessor.GetBlockEntity<BlockEntityGroundStorage>(pos);
 			// Slot 0 decides whether the pile counts at all; an empty first slot gives zero even
 			// if other slots hold wood.
-			int base_fuel = blockEntityFirepit?.Inventory[0]?.StackSize ?? 0;
+			int base_fuel = blockEntityGroundStorage?.Inventory[0]?.StackSize ?? 0;
 			double bonus_fuel = 0; // aged firewood gets a 25% fuel quantity bonus
 
 			if (base_fuel != 0)
 			{
-				foreach (ItemSlot slot in blockEntityFirepit.Inventory)
+				foreach (ItemSlot slot in blockEntityGroundStorage.Inventory)
 				{
 					var item = slot.Itemstack;
 					if (item?.Item.Code == "game:agedfirewood")
