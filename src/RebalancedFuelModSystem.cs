@@ -232,8 +232,7 @@ namespace RebalancedFuel
 			{
 				foreach (ItemSlot slot in blockEntityGroundStorage.Inventory)
 				{
-					var item = slot.Itemstack;
-					if (item?.Item.Code == "game:agedfirewood")
+					if (slot.Itemstack?.Item.Code == "game:agedfirewood")
 					{
 						// Each aged log adds a quarter log: 8 aged logs count as 10, and 3 count
 						// as 3.75, which rounds to 4.
